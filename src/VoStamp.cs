@@ -115,7 +115,7 @@ public class VoStamp : MonoBehaviour {
             var yext = textBounds.size.y / 2;
 
             p.x = Mathf.Clamp(p.x, bounds.Value.min.x + xext, bounds.Value.max.x - xext);
-            p.y = Mathf.Clamp(p.y, bounds.Value.max.y + yext, bounds.Value.min.y - yext);
+            p.y = Mathf.Clamp(p.y, bounds.Value.min.y + yext, bounds.Value.max.y - yext);
         }
 
         return p;
