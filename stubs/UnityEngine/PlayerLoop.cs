@@ -81,6 +81,9 @@ namespace UnityEngine {
                 if (coroutines.Contains(co)) Step(co);
             }
             foreach (var b in behaviours.ToArray()) {
+                if (b is Animations.Rigging.RigBuilder rig && Runs(b)) rig.Evaluate();
+            }
+            foreach (var b in behaviours.ToArray()) {
                 if (Runs(b)) Send(b, "LateUpdate");
             }
             context.Run();

@@ -27,9 +27,8 @@ namespace BeastBreaker.Animation
 		{
 			var w = jobWeight.Get(stream);
 
-			// Unlike the other jobs this runs even at zero weight, and the weight is never blended
-			// in, so the flip is all-or-nothing.
-			if (w >= 0f)
+			// The weight is never blended in, so the flip is all-or-nothing.
+			if (w > 0f)
 			{
 				if (transformOne.IsValid(stream))
 				{
