@@ -395,6 +395,34 @@ namespace BeastBreaker.AssetManagement
 
         #endregion
 
+        #region Debugging
+
+        /// <summary>
+        /// A readable dump for the log: every group with the runtime keys it holds, then every
+        /// asset with its type, group count and load state.
+        /// </summary>
+        public string GetAssetStatusDebugString()
+        {
+            var builder = new System.Text.StringBuilder();
+            builder.AppendLine($"AssetManager: {groups.Count} asset groups, {assets.Count} assets");
+
+            foreach ((var group, var addresses) in groups)
+            {
+                builder.AppendLine($"Group \"{group}\": {string.Join(", ", addresses.Select(address => $"\"{address}\""))}");
+            }
+
+            foreach ((var address, var assetData) in assets)
+            {
+                var task = assetData.loadProgressTask;
+                var state = task == null || !task.IsCompleted ? "loading" : task.IsCompletedSuccessfully ? "loaded" : "failed";
+                builder.AppendLine($"Asset \"{address}\" as \"{assetData.assetType}\": in {assetData.groupCount} {(assetData.groupCount == 1 ? "group" : "groups")}, {state}");
+            }
+
+            return builder.ToString();
+        }
+
+        #endregion
+
         #region Asset data structures
 
         /// <summary>
