@@ -157,3 +157,9 @@ namespace UnityEngine.UI {
         public float alphaHitTestMinimumThreshold { get; set; }
     }
 }
+
+namespace UnityEngine {
+    public class CanvasGroup : Behaviour {
+        public float alpha { get; set; } = 1f;
+    }
+}
