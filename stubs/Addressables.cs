@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceProviders;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations {
     internal sealed class Operation<TObject> {
@@ -58,6 +60,12 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
     }
 }
 
+namespace UnityEngine.ResourceManagement.ResourceProviders {
+    public struct SceneInstance {
+        public Scene Scene { get; internal set; }
+    }
+}
+
 namespace UnityEngine.AddressableAssets {
     public class AssetReference {
         private readonly string key;
@@ -94,12 +102,29 @@ namespace UnityEngine.AddressableAssets {
     public static class Addressables {
         private static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
+        private static readonly Dictionary<string, GameObject[]> scenes = new Dictionary<string, GameObject[]>();
+
         static Addressables() {
             PlayerLoop.onReset += assets.Clear;
+            PlayerLoop.onReset += scenes.Clear;
         }
 
         /// <summary>Stand-in only: the host puts an asset in the catalogue under a key.</summary>
         public static void Register(string key, Object asset) => assets[key] = asset;
+
+        /// <summary>
+        /// Stand-in only: the host puts a scene in the catalogue under its address, as the root
+        /// objects (see PlayerLoop.NewAsset) that a load copies into it.
+        /// </summary>
+        public static void RegisterScene(string address, params GameObject[] roots) => scenes[address] = roots;
+
+        /// <summary>The scene is named after the last part of its address.</summary>
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100) {
+            return new AsyncOperationHandle<SceneInstance>(new Operation<SceneInstance>(() => {
+                if (!(key is string address) || !scenes.TryGetValue(address, out var roots)) throw new Exception($"No scene found for key \"{key}\"");
+                return new SceneInstance { Scene = SceneManager.Load(address.Substring(address.LastIndexOf('/') + 1), roots, loadMode) };
+            }));
+        }
 
         internal static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(string key) {
             return new AsyncOperationHandle<TObject>(new Operation<TObject>(() => {

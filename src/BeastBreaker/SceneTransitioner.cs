@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BeastBreaker.AssetManagement;
 using BeastBreaker.Data;
-using Data;
 using UnityAsync;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -120,7 +119,7 @@ namespace BeastBreaker
             {
                 // Dumps asset state and pauses a quarter second so the log is written before the
                 // exception.
-                Logger.Log(BBAssetManager.I.GetAssetStatusDebugString(), LogFilter.SceneTransitioner, this);
+                Logger.Log(AssetManager.I.GetAssetStatusDebugString(), LogFilter.SceneTransitioner, this);
                 await Await.Seconds(0.25f);
                 throw new SceneTransitionException($"Scene transition exceeded {SCENE_TRANSITION_TIMEOUT_SECONDS:N2} second timeout");
             }
@@ -162,9 +161,9 @@ namespace BeastBreaker
             // Assets are grouped by the scene being left, so the old scene's group is unloaded
             // before the new load starts.
             var assetGroupToUnload = GetAssetGroup(exitingSceneID);
-            if (assetGroupToUnload != BBAssetGroup.None)
+            if (assetGroupToUnload != AssetGroup.None)
             {
-                int numberOfAssetsUnloaded = BBAssetManager.I.Unload(assetGroupToUnload);
+                int numberOfAssetsUnloaded = AssetManager.I.Unload(assetGroupToUnload);
                 Logger.Log($"Unloaded {numberOfAssetsUnloaded} {(numberOfAssetsUnloaded == 1 ? "asset" : "assets")} from \"{assetGroupToUnload}\" asset group while transitioning to \"{sceneID}\" scene", LogFilter.SceneTransitioner, this);
             }
             
@@ -301,22 +300,22 @@ namespace BeastBreaker
         }
 
         // When transitioning to this scene, unload the assets relevant to what scene we're coming from
-        private BBAssetGroup GetAssetGroup(SceneID sceneID)
+        private AssetGroup GetAssetGroup(SceneID sceneID)
         {
             switch (sceneID)
             {
                 case SceneID.Battle:
-                    return BBAssetGroup.Battle;
+                    return AssetGroup.Battle;
                 case SceneID.Expedition:
-                    return BBAssetGroup.Tracking;
+                    return AssetGroup.Tracking;
                 case SceneID.Home:
-                    return BBAssetGroup.HomeBase;
+                    return AssetGroup.HomeBase;
                 case SceneID.MainMenu:
-                    return BBAssetGroup.MainMenu;
+                    return AssetGroup.MainMenu;
                 case SceneID.IntroScene:
-                    return BBAssetGroup.None;
+                    return AssetGroup.None;
                 default:
-                    return BBAssetGroup.None;
+                    return AssetGroup.None;
             }
         }
     }

@@ -230,7 +230,8 @@ namespace UnityEngine {
                     }
                 }
             }
-            root.name = source.name + " (Clone)";
+            // A scene's content keeps its names.
+            root.name = scene == null ? source.name + " (Clone)" : source.name;
             root.owner = scene ?? activeScene;
             foreach (var go in Hierarchy(root)) {
                 go.isAsset = false;

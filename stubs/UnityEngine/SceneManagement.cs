@@ -1,4 +1,5 @@
-// Stand-in for Unity's scenes: a scene is a name and the root objects that lie in it.
+// Stand-in for Unity's scenes (UnityEngine.SceneManagement): a scene is a name and the root
+// objects that lie in it.
 using System.Linq;
 
 namespace UnityEngine {
@@ -32,5 +33,39 @@ namespace UnityEngine.SceneManagement {
         public static bool operator !=(Scene a, Scene b) => a.content != b.content;
         public override bool Equals(object other) => other is Scene s && s.content == content;
         public override int GetHashCode() => content == null ? 0 : content.GetHashCode();
+    }
+
+    public enum LoadSceneMode {
+        Single,
+        Additive
+    }
+
+    public static class SceneManager {
+        public static Scene GetActiveScene() => new Scene(PlayerLoop.activeScene);
+
+        public static bool SetActiveScene(Scene scene) {
+            if (!scene.isLoaded) return false;
+            PlayerLoop.activeScene = scene.content;
+            return true;
+        }
+
+        /// <summary>
+        /// Loads a scene holding copies of the given roots. A Single load first destroys the
+        /// loaded scenes' objects, but not those kept by DontDestroyOnLoad, and makes the new
+        /// scene active.
+        /// </summary>
+        internal static Scene Load(string name, GameObject[] roots, LoadSceneMode mode) {
+            if (mode == LoadSceneMode.Single) {
+                foreach (var loaded in PlayerLoop.scenes.ToArray()) {
+                    foreach (var root in new Scene(loaded).GetRootGameObjects()) PlayerLoop.DestroyNow(root);
+                }
+                PlayerLoop.scenes.Clear();
+            }
+            var scene = new SceneContent(name);
+            PlayerLoop.scenes.Add(scene);
+            if (mode == LoadSceneMode.Single) PlayerLoop.activeScene = scene;
+            foreach (var root in roots) PlayerLoop.Clone(root, scene);
+            return new Scene(scene);
+        }
     }
 }
