@@ -57,10 +57,11 @@ public class MeshTests
     public void ConcaveOutlinesAreCoveredExactlyInEitherWinding()
     {
         Host.Start();
-        // An arrowhead whose notch at (2, 3) makes it concave; its area is 6.
-        var arrow = new List<Vector2> { new Vector2(0, 0), new Vector2(2, 3), new Vector2(4, 0), new Vector2(2, 6) };
-        var reversed = Enumerable.Reverse(arrow).ToList();
-        foreach (var outline in new[] { arrow, reversed })
+        // A square with a V cut from its top down to (2, 1), which lies inside the triangle of the
+        // first corner's neighbours; its area is 10.
+        var notched = new List<Vector2> { new Vector2(0, 0), new Vector2(4, 0), new Vector2(4, 4), new Vector2(2, 1), new Vector2(0, 4) };
+        var reversed = Enumerable.Reverse(notched).ToList();
+        foreach (var outline in new[] { notched, reversed })
         {
             var gen = MeshGenerator.CreateGenerator(new GameObject(), new List<Vector2>(outline), null);
             var verts = gen.mesh.vertices;
@@ -73,7 +74,7 @@ public class MeshTests
                 area -= cross / 2;
                 Assert.True(Inside(outline, (verts[tris[i]] + verts[tris[i + 1]] + verts[tris[i + 2]]) / 3));
             }
-            Assert.Equal(6f, area, 3);
+            Assert.Equal(10f, area, 3);
         }
     }
 
