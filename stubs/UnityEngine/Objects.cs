@@ -49,7 +49,6 @@ namespace UnityEngine {
         public static Object FindObjectOfType(Type type) {
             foreach (var go in PlayerLoop.objects) {
                 if (go.isAsset || !go.activeInHierarchy) continue;
-                if (type == typeof(GameObject)) return go;
                 var c = go.GetComponent(type);
                 if (c != null) return c;
             }

@@ -28,8 +28,6 @@ namespace UnityEngine {
         public Vector2[] uv5 { get => Copy(uv5Field); set => uv5Field = Copy(value); }
         public Color[] colors { get => Copy(colorsField); set => colorsField = Copy(value); }
 
-        public int vertexCount => verticesField.Length;
-
         /// <summary>An index past the vertices logs an error and keeps the old triangles.</summary>
         public int[] triangles {
             get => Copy(trianglesField);

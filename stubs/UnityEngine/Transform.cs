@@ -18,10 +18,6 @@ namespace UnityEngine {
 
         public Transform root => parentField == null ? this : parentField.root;
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public Vector3 position {
             get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
             set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
