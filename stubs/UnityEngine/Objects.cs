@@ -29,8 +29,6 @@ namespace UnityEngine {
 
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString() => $"{name} ({GetType().FullName})";
-
         public static T Instantiate<T>(T original) where T : Object => (T)PlayerLoop.Clone(original, null);
 
         public static void Destroy(Object obj) => PlayerLoop.DestroyLater(obj);
@@ -145,11 +143,7 @@ namespace UnityEngine {
 
         public override string name { get => go.name; set => go.name = value; }
 
-        public Component GetComponent(Type type) => go.GetComponent(type);
-
         public T GetComponent<T>() => go.GetComponent<T>();
-
-        public T[] GetComponents<T>() => go.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 
