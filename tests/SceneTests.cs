@@ -99,6 +99,40 @@ public class SceneTests
         Assert.Equal(SceneID.Battle, Received().previousScene);
     }
 
+    static void SettleCleanly(SceneTransitioner transitioner, LoadingOverlayView overlay, string scene, List<(LogType type, string text)> logs)
+    {
+        Settle(transitioner, overlay, scene);
+        Host.Frames(30);
+        Assert.Equal(0f, overlay.GetComponent<CanvasGroup>().alpha);
+        Assert.True(overlay.isClosed && !overlay.isOpen && !GalnefenInput.I.isDisabled);
+        Assert.DoesNotContain(logs, l => l.type == LogType.Error || l.type == LogType.Exception);
+    }
+
+    [Fact]
+    public void ImmediateTransitionWhileAnEarlierOneSetsUpEndsTheEarlierCall()
+    {
+        var logs = Host.Start();
+        var transitioner = Boot(out var overlay);
+        Addressables.RegisterScene("Scenes/Battle", PlayerLoop.NewAsset("Arena"));
+
+        transitioner.TransitionToScene(SceneID.Battle);
+        Host.Until(() => ActiveScene == "Battle" && !transitioner.sceneIsSetUp);
+        transitioner.TransitionToScene(SceneID.MainMenu, new SceneData(), true);
+        SettleCleanly(transitioner, overlay, "MainMenu", logs);
+    }
+
+    [Fact]
+    public void TransitionWhileTheOverlayClosesOpensItAgainAndClosesItAfter()
+    {
+        var logs = Host.Start();
+        var transitioner = Boot(out var overlay);
+
+        transitioner.TransitionToScene(SceneID.MainMenu);
+        Host.Until(() => overlay.isClosing);
+        transitioner.TransitionToScene(SceneID.Battle);
+        SettleCleanly(transitioner, overlay, "Battle", logs);
+    }
+
     [Fact]
     public void SceneBookkeeping()
     {

@@ -22,20 +22,38 @@ namespace BeastBreaker
         public bool isClosed { get; private set; } = true;
         public bool isClosing { get; private set; }
 
+        private Tween fade;
+
         public async Task Open()
         {
             isClosed = false;
-            await new WaitForTween(GetComponent<CanvasGroup>().DOFade(1f, fadeDuration));
-            isOpen = true;
+            isClosing = false;
+            var tween = Fade(1f);
+            await new WaitForTween(tween);
+            if (tween == fade)
+                isOpen = true;
         }
 
         public async Task Close()
         {
             isOpen = false;
             isClosing = true;
-            await new WaitForTween(GetComponent<CanvasGroup>().DOFade(0f, fadeDuration));
+            var tween = Fade(0f);
+            await new WaitForTween(tween);
+            if (tween != fade)
+                return;
             isClosing = false;
             isClosed = true;
+        }
+
+        /// <summary>
+        /// A fade that starts while another still runs replaces it, so only the latest one sets
+        /// the states when it finishes.
+        /// </summary>
+        private Tween Fade(float endValue)
+        {
+            fade?.Kill();
+            return fade = GetComponent<CanvasGroup>().DOFade(endValue, fadeDuration);
         }
 
         public async Task ShowLoadingSprite()

@@ -106,14 +106,14 @@ namespace BeastBreaker
             if (transitionTask != null && !immediate)
                 await transitionTask;
 
-            transitionTask = ActuallyTransitionToScene(sceneID, sceneData, immediate);
+            var thisTransitionTask = transitionTask = ActuallyTransitionToScene(sceneID, sceneData, immediate);
             
             // 120 s × 1000 gives a 120000 ms delay. The timeout only stops the wait; the
             // transition task keeps running.
-            var finishedTask = await Task.WhenAny(transitionTask, Task.Delay(Mathf.FloorToInt(SCENE_TRANSITION_TIMEOUT_SECONDS * 1000f)));
-            if (transitionTask == finishedTask)
+            var finishedTask = await Task.WhenAny(thisTransitionTask, Task.Delay(Mathf.FloorToInt(SCENE_TRANSITION_TIMEOUT_SECONDS * 1000f)));
+            if (thisTransitionTask == finishedTask)
             {
-                await transitionTask;
+                await thisTransitionTask;
             }
             else
             {
