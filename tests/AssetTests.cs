@@ -57,14 +57,19 @@ public class AssetTests
     public void LoadErrorsNameTheirCause()
     {
         Host.Start();
-        Register("Materials/Red");
+        var red = Register("Materials/Red");
 
         var none = Throws(() => { Manager.Load<Material>("Materials/Red", AssetGroup.None); });
         Assert.Contains("None is not a valid group", none.Message);
         var nullReference = Throws(() => { Manager.Load<Material>((AssetReference)null, AssetGroup.Battle); });
         Assert.Contains("null asset reference", nullReference.Message);
 
-        Manager.Load<Material>("Materials/Red", AssetGroup.Battle);
+        var held = new AssetReference("Materials/Red");
+        held.LoadAssetAsync<Material>();
+        var invalid = Throws(() => { Manager.Load<Material>(held, AssetGroup.Battle); });
+        Assert.Contains("invalid async operation handle", invalid.Message);
+        held.ReleaseAsset();
+        Assert.Same(red, Wait(Manager.Load<Material>(held, AssetGroup.Battle)));
         var otherType = Throws(() => { Manager.Load<GameObject>("Materials/Red", AssetGroup.Battle); });
         Assert.Contains("(which it was first loaded with)", otherType.Message);
 

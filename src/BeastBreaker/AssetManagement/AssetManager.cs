@@ -642,8 +642,17 @@ namespace BeastBreaker.AssetManagement
                 // shares the same load task instead of starting a second Addressables load.
                 assets.Add(runtimeKey, assetData);
                 // The load task is attached after the entry is stored. Until this line runs,
-                // loadAssetTask is null, and nothing in between reads it.
-                assetData.loadAssetTask = LoadAssetUsingAddressables(assetData, assetType);
+                // loadAssetTask is null, and nothing in between reads it. A load that throws
+                // before it starts takes the entry out again, so a later request loads afresh.
+                try
+                {
+                    assetData.loadAssetTask = LoadAssetUsingAddressables(assetData, assetType);
+                }
+                catch
+                {
+                    assets.Remove(runtimeKey);
+                    throw;
+                }
             }
 
             if (!groups.TryGetValue(group, out var addresses))
