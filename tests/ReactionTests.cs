@@ -68,6 +68,10 @@ public class ReactionTests
         var rethrown = tree.Resolve(false, promise);
         Assert.Equal("boom", rethrown.Exception.InnerException.Message);
         Assert.Equal("boom", rejected.Message);
+        var ranAfter = false;
+        tree.Add(() => ranAfter = true, "after");
+        tree.Resolve();
+        Assert.True(ranAfter);
 
         Exception handled = null;
         tree = new ReactionTree();

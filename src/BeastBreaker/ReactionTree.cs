@@ -164,19 +164,29 @@ namespace BeastBreaker
             currentReaction = root;
             depth = -1;
                 
-            // Cancellation is checked only between levels, so the reaction running when Clear is
-            // called still finishes.
+            // Cancellation is checked before each reaction starts, so the reaction running when
+            // Clear is called still finishes.
             while (currentReaction != null && !token.IsCancellationRequested)
             {
                 // Queue is not empty, iterate deeper into the tree
-                while (currentReaction.reactions.Count > 0)
+                while (currentReaction.reactions.Count > 0 && !token.IsCancellationRequested)
                 {
                     depth++;
                     currentReaction = currentReaction.reactions.Dequeue();
                     Log(currentReaction.description, currentReaction.context);
                     // Sets currentReaction before resolving, so Add calls inside the callback nest
                     // under it.
-                    await currentReaction.Resolve();
+                    try
+                    {
+                        await currentReaction.Resolve();
+                    }
+                    catch
+                    {
+                        // A failed pass leaves no reaction current, so reactions added after it
+                        // go to the root queue and the next Resolve runs them.
+                        currentReaction = null;
+                        throw;
+                    }
 
                     // The wait runs after the reaction but before its children are entered.
                     if (currentReaction.waitSeconds > 0)
