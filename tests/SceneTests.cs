@@ -99,6 +99,21 @@ public class SceneTests
         Assert.Equal(SceneID.Battle, Received().previousScene);
     }
 
+    [Fact]
+    public void SecondTransitionWhileTheFirstOpensTheOverlayRunsAfterIt()
+    {
+        var logs = Host.Start();
+        var transitioner = Boot(out var overlay);
+
+        transitioner.TransitionToScene(SceneID.Battle);
+        Host.Frames(2);
+        transitioner.TransitionToScene(SceneID.MainMenu, "back");
+        Settle(transitioner, overlay, "MainMenu");
+
+        Assert.Equal("back", Received().GetData<string>());
+        Assert.Contains(logs, l => l.type == LogType.Exception && l.text.Contains("Transition to \"Battle\" scene cancelled right before the loading overlay could even open fully"));
+    }
+
     static void SettleCleanly(SceneTransitioner transitioner, LoadingOverlayView overlay, string scene, List<(LogType type, string text)> logs)
     {
         Settle(transitioner, overlay, scene);

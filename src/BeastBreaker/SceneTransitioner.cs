@@ -82,49 +82,53 @@ namespace BeastBreaker
         /// </summary>
         public async void TransitionToScene(SceneID sceneID, SceneData sceneData, bool immediate = false)
         {
-            // Input stays disabled until the transition finishes; on timeout or failure the remove
-            // below is never reached.
+            // Input stays disabled until the transition finishes, fails, times out or is cancelled.
             GalnefenInput.I.AddDisableRequest();
-            
-            // Set the previous scene in the data
-            sceneData.previousScene = GetCurrentSceneID();
-            
-            // If there's a current scene transition, cancel it immediately
-            if (cancelSceneTransitionCTS != null)
+            try
             {
-                Logger.LogWarning($"Canceling current scene transition to transition to \"{sceneID}\" scene from \"{sceneData.previousScene}\" scene", LogFilter.SceneTransitioner, this);
-                // Cleared before Cancel so the running transition's final cleanup won't dispose
-                // this source a second time.
-                var previousCancelSceneTransitionCTS = cancelSceneTransitionCTS;
-                cancelSceneTransitionCTS = null;
-                previousCancelSceneTransitionCTS.Cancel();
-                previousCancelSceneTransitionCTS.Dispose();
-            }
+                // Set the previous scene in the data
+                sceneData.previousScene = GetCurrentSceneID();
             
-            // If a scene transition is already happening, wait for it to finish before setting up a new one
-            // We can't cancel it because it can't be canceled while it's transitioning between two scenes (although it can before the load happens)
-            if (transitionTask != null && !immediate)
-                await transitionTask;
+                // If there's a current scene transition, cancel it immediately
+                if (cancelSceneTransitionCTS != null)
+                {
+                    Logger.LogWarning($"Canceling current scene transition to transition to \"{sceneID}\" scene from \"{sceneData.previousScene}\" scene", LogFilter.SceneTransitioner, this);
+                    // Cleared before Cancel so the running transition's final cleanup won't dispose
+                    // this source a second time.
+                    var previousCancelSceneTransitionCTS = cancelSceneTransitionCTS;
+                    cancelSceneTransitionCTS = null;
+                    previousCancelSceneTransitionCTS.Cancel();
+                    previousCancelSceneTransitionCTS.Dispose();
+                }
+            
+                // If a scene transition is already happening, wait for it to finish before setting up a new one
+                // We can't cancel it because it can't be canceled while it's transitioning between two scenes (although it can before the load happens)
+                // WhenAny waits without rethrowing: a cancelled or failed transition reports its error from its own call
+                if (transitionTask != null && !immediate)
+                    await Task.WhenAny(transitionTask);
 
-            var thisTransitionTask = transitionTask = ActuallyTransitionToScene(sceneID, sceneData, immediate);
+                var thisTransitionTask = transitionTask = ActuallyTransitionToScene(sceneID, sceneData, immediate);
             
-            // 120 s × 1000 gives a 120000 ms delay. The timeout only stops the wait; the
-            // transition task keeps running.
-            var finishedTask = await Task.WhenAny(thisTransitionTask, Task.Delay(Mathf.FloorToInt(SCENE_TRANSITION_TIMEOUT_SECONDS * 1000f)));
-            if (thisTransitionTask == finishedTask)
-            {
-                await thisTransitionTask;
+                // 120 s × 1000 gives a 120000 ms delay. The timeout only stops the wait; the
+                // transition task keeps running.
+                var finishedTask = await Task.WhenAny(thisTransitionTask, Task.Delay(Mathf.FloorToInt(SCENE_TRANSITION_TIMEOUT_SECONDS * 1000f)));
+                if (thisTransitionTask == finishedTask)
+                {
+                    await thisTransitionTask;
+                }
+                else
+                {
+                    // Dumps asset state and pauses a quarter second so the log is written before the
+                    // exception.
+                    Logger.Log(AssetManager.I.GetAssetStatusDebugString(), LogFilter.SceneTransitioner, this);
+                    await Await.Seconds(0.25f);
+                    throw new SceneTransitionException($"Scene transition exceeded {SCENE_TRANSITION_TIMEOUT_SECONDS:N2} second timeout");
+                }
             }
-            else
+            finally
             {
-                // Dumps asset state and pauses a quarter second so the log is written before the
-                // exception.
-                Logger.Log(AssetManager.I.GetAssetStatusDebugString(), LogFilter.SceneTransitioner, this);
-                await Await.Seconds(0.25f);
-                throw new SceneTransitionException($"Scene transition exceeded {SCENE_TRANSITION_TIMEOUT_SECONDS:N2} second timeout");
+                GalnefenInput.I.RemoveDisableRequest();
             }
-            
-            GalnefenInput.I.RemoveDisableRequest();
         }
         
         private async Task ActuallyTransitionToScene(SceneID sceneID, SceneData sceneData, bool immediate)
