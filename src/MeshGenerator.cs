@@ -131,6 +131,11 @@ public class MeshGenerator : MonoBehaviour {
         // is the front face.
         System.Array.Reverse(tris);
 
+        // The previous mesh is destroyed so repeated Generate calls don't pile up meshes.
+        if (mesh) {
+            DestroyImmediate(mesh);
+        }
+
         mesh = new Mesh();
         mesh.vertices = verts;
         mesh.normals = normals;
