@@ -62,18 +62,18 @@ public class VoStamp : MonoBehaviour {
         yield return null;
 
         if (bounds.HasValue) {
-            pos = cp(pos, bounds);
+            pos = ClampToBounds(pos, bounds);
         }
 
         float t = 0;
         while (t < info.growTime) {
             // Converted every frame so a UI stamp follows its world point as the world camera
             // moves.
-            Vector3 l_pos = TranslatePos(pos);
+            Vector3 startPos = TranslatePos(pos);
             t = t + Time.deltaTime;
             // The eased progress drives both the rise and the scale, from 0 to 1.
             float p = VoHelp.SmoothOut(Mathf.Clamp01(t / info.growTime));
-            transform.position = cp(Vector3.Lerp(l_pos, l_pos + Vector3.up * info.moveDist, p), bounds);
+            transform.position = ClampToBounds(Vector3.Lerp(startPos, startPos + Vector3.up * info.moveDist, p), bounds);
             transform.localScale = Vector3.one * p;
             yield return null;
         }
@@ -99,15 +99,15 @@ public class VoStamp : MonoBehaviour {
 
         // Adding forward places the point one unit in front of the UI camera, since
         // ScreenToWorldPoint reads z as depth.
-        Vector3 ssh_pos = worldCam.WorldToScreenPoint(pos);
-        return uiCam.ScreenToWorldPoint(ssh_pos + Vector3.forward);
+        Vector3 screenPos = worldCam.WorldToScreenPoint(pos);
+        return uiCam.ScreenToWorldPoint(screenPos + Vector3.forward);
     }
 
     /// <summary>
     /// Keeps the text inside bounds by half its rendered size. E.g. x bounds 0..10 and text 2 wide
     /// give x in 1..9.
     /// </summary>
-    Vector3 cp(Vector3 p, Rect? bounds) {
+    Vector3 ClampToBounds(Vector3 p, Rect? bounds) {
 
         if (bounds.HasValue) {
             var textBounds = text.renderer.bounds;
