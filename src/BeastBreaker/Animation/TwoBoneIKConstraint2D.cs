@@ -118,7 +118,7 @@ namespace BeastBreaker.Animation
 	{
 		public override TwoBoneIKConstraint2DJob Create(Animator animator, ref TwoBoneIKConstraint2DJobData data, Component component)
 		{
-			var job = new TwoBoneIKConstraint2DJob
+			return new TwoBoneIKConstraint2DJob
 			{
 				root = ReadWriteTransformHandle.Bind(animator, data.root),
 				mid = ReadWriteTransformHandle.Bind(animator, data.mid),
@@ -126,8 +126,6 @@ namespace BeastBreaker.Animation
 				target = ReadOnlyTransformHandle.Bind(animator, data.target),
 				flip = BoolProperty.Bind(animator, component, PropertyUtils.ConstructConstraintDataPropertyName(nameof(data.flip)))
 			};
-			
-			return job;
 		}
 
 		public override void Destroy(TwoBoneIKConstraint2DJob job)
