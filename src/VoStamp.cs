@@ -49,7 +49,7 @@ public class VoStamp : MonoBehaviour {
         // The text's area at the top of its rise (moved up by moveDist). Expand adds 1 to the
         // size, so 0.5 on each side.
         textBounds.SetMinMax(transform.TransformPoint(text.bounds.min + (Vector3.up * info.moveDist)), transform.TransformPoint(text.bounds.max + (Vector3.up * info.moveDist)));
-        textBounds.Expand(new Vector3(1,1,1));
+        textBounds.Expand(Vector3.one);
 
         // Zero scale hides the text until Float grows it.
         transform.localScale = Vector3.zero;
