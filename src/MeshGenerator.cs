@@ -106,9 +106,9 @@ public class MeshGenerator : MonoBehaviour {
             // This applies only when y's sign differs from both x and z, e.g. lossyScale (1,-1,1).
             // Points are taken to world space, the scale is reset, and the points are brought
             // back, so their world positions stay put.
-            bool neg0 = Mathf.Sign(transform.lossyScale.x) != Mathf.Sign(transform.lossyScale.y);
-            bool neg1 = Mathf.Sign(transform.lossyScale.y) != Mathf.Sign(transform.lossyScale.z);
-            if (neg0 && neg1) {
+            bool xySignsDiffer = Mathf.Sign(transform.lossyScale.x) != Mathf.Sign(transform.lossyScale.y);
+            bool yzSignsDiffer = Mathf.Sign(transform.lossyScale.y) != Mathf.Sign(transform.lossyScale.z);
+            if (xySignsDiffer && yzSignsDiffer) {
                 for (int i = 0; i < outline.Count; i++) {
                     outline[i] = transform.TransformPoint(outline[i]);
                 }
